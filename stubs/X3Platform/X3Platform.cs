@@ -76,9 +76,9 @@ namespace X3Platform.CommandLine
 
 namespace X3Platform.CommandLine.Text
 {
-    public class HeadingInfo
+    public sealed class HeadingInfo
     {
-        protected string text;
+        private readonly string text;
 
         public HeadingInfo(string programName, string version)
         {
@@ -91,11 +91,18 @@ namespace X3Platform.CommandLine.Text
         }
     }
 
-    public sealed class CopyrightInfo : HeadingInfo
+    public sealed class CopyrightInfo
     {
-        public CopyrightInfo(string author, int fromYear, int toYear) : base(null, null)
+        private readonly string text;
+
+        public CopyrightInfo(string author, int fromYear, int toYear)
         {
             text = String.Format("Copyright (C) {0}-{1} {2}", fromYear, toYear, author);
+        }
+
+        public override string ToString()
+        {
+            return text;
         }
     }
 
