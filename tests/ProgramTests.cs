@@ -62,6 +62,7 @@ namespace Customs.RallaBex.Renvelio.Terminal.Tests
             File.WriteAllText(Path.GetTempPath() + text, text);
             (int code, string output, _) = Run("--msmq", "--file", Path.GetTempPath() + text);
             Assert.Equal(0, code);
+            Assert.Contains("finished.", output);
             BasicGetResult message = Assert.Single(Drain("private$\\renvelio", text));
             Assert.Matches("^" + text + "_\\d{14}$", Encoding.UTF8.GetString((byte[])message.BasicProperties.Headers["Label"]));
 
