@@ -123,9 +123,7 @@ namespace Customs.RallaBex.Renvelio.Terminal
                 Console.WriteLine("RabbitMQ ExchangeName: {0}", System.Configuration.ConfigurationManager.AppSettings["Customs.RabbitMQ.ExchangeName"]);
                 Console.WriteLine("RabbitMQ Send QueueName: {0}", System.Configuration.ConfigurationManager.AppSettings["Customs.RabbitMQ.Send.QueueName"]);
 
-                string message = File.ReadAllText(options.File);
-
-                queue.PublishMessage(message, true);
+                queue.PublishMessage(File.ReadAllText(options.File), true);
 
                 Console.WriteLine("\r\nfinished.");
             }
